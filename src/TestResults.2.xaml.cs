@@ -11,5 +11,15 @@ namespace Evrimex.CPDT.UICore
 {
     public partial class TestResults : TestResultsBase
     {
+        private sealed partial class ResultItemTemplate
+        {
+            /// <summary>The template's parents, the view itself among them, for FindResource.</summary>
+            private readonly object[] parentValues;
+
+            internal ResultItemTemplate(object[] parentValues)
+            {
+                this.parentValues = parentValues;
+            }
+        }
     }
 }

@@ -14,6 +14,8 @@ namespace Evrimex.CPDT.UICore
 
             // Must run first so the XAML resources, including the result template, exist.
             InitializeComponent();
+            ItemTemplate = new DataTemplate(() => new ResultItemTemplate(new object[] { this }).LoadDataTemplate());
+            FooterTemplate = (DataTemplate)Resources["TestResultTemplate"];
         }
     }
 }

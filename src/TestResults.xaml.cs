@@ -6,7 +6,6 @@ using Evrimex.CPDT.UICore.ViewModels;
 
 namespace Evrimex.CPDT.UICore
 {
-    [XamlFilePath("Views\\TestResults.xaml")]
     public partial class TestResults : TestResultsBase
     {
         private sealed partial class ResultItemTemplate

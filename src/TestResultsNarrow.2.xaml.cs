@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Evrimex.CPDT.UICore
 {
-    [XamlFilePath("Views\\TestResultsNarrow.xaml")]
     public partial class TestResultsNarrow : Evrimex.CPDT.UICore.TestResultsBase
     {
         private sealed partial class q
