@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using System.Collections.Specialized;
 using System.Linq;
@@ -100,8 +101,17 @@ namespace Evrimex.CPDT.UICore.Controls
         {
             int row = RowDefinitions.Count;
             RowDefinitions.Add(new RowDefinition { Height = height });
-            // An empty <DataTemplate /> has nothing to load.
-            if (!(template.CreateContent() is GridItem item))
+            GridItem item;
+            try
+            {
+                item = template.CreateContent() as GridItem;
+            }
+            catch (InvalidOperationException)
+            {
+                // An empty <DataTemplate /> has nothing to load.
+                return;
+            }
+            if (item == null)
                 return;
             foreach (var child in item.Children.ToList())
             {
