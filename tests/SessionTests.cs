@@ -16,7 +16,7 @@ namespace Tests
             ViewModelContainer.Init();
             var result = new TestResult { TestName = "RandRead", BlockSizeBytes = 4096, AvgThroughput = 20.5, Min = 1, Max = 40, ElapsedSeconds = 2, Throughputs = new[] { 1, 20.5, 40 } };
             var date = new DateTime(2026, 12, 1, 10, 30, 0);
-            ViewModelContainer.TestSessionsViewModel.Add(new TestSession { Date = date, Drive = "/", FileSizeGb = "4", MemCache = true, Results = { new TestResultRow { BulletPoint = 4, Result = result, ModeH = 21, ModeHPercent = 30 } } });
+            ViewModelContainer.TestSessionsViewModel.Add(new TestSession { Date = date, Drive = "/", FileSizeGb = "4", MemCache = true, Results = { new TestResultRow { BulletPoint = 4, Result = result, HistogramCacheId = 7, ModeH = 21, ModeHPercent = 30 } } });
 
             ViewModelContainer.Init();
 
@@ -28,6 +28,8 @@ namespace Tests
             Assert.Equal(new[] { 1, 20.5, 40 }, row.Result.Throughputs);
             Assert.Equal(("RandRead", 4096L, 20.5, 40d, "0:02.00"), (row.Result.TestName, row.Result.BlockSizeBytes, row.Result.AvgThroughput, row.MaxAdjusted, row.Time));
             Assert.False(ViewModelContainer.ResultsDbViewModel.NotAvailable);
+            // The next random test's histogram gets an id of its own, not the loaded row's.
+            Assert.Equal(7, ViewModelContainer.DriveTestViewModel.RandTestCounterForHistogramCache);
         }
 
         [Fact]

@@ -110,6 +110,9 @@ namespace Evrimex.CPDT.UICore.ViewModels
                 OnPropertyChanged(nameof(StatusMessage));
                 OnPropertyChanged(nameof(TestStatusMessage));
             };
+            // New ids stay clear of the loaded sessions' ones, whose bins this run's cache doesn't hold.
+            randTestCounterForHistogramCache = ViewModelContainer.TestSessionsViewModel.TestSessions
+                .SelectMany(session => session.Results).Select(row => row.HistogramCacheId).DefaultIfEmpty().Max();
             ReadDrives();
         }
 
