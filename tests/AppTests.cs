@@ -59,7 +59,7 @@ namespace Tests
 
             var text = Program.PageText(page);
             Assert.Contains(ViewModelContainer.L11n.AvailableDrives, text);
-            Assert.Contains("[1] /", text);
+            Assert.All(DriveTest.Drives, drive => Assert.Contains(drive.IndexAndName, text));
             Assert.Contains("[O]ptions", text);
             Assert.DoesNotContain("[B]reak test", text);
             var views = Descendants(page).ToList();

@@ -71,11 +71,17 @@ namespace Evrimex.CPDT.UICore.Controls
 
         protected void OnItemsChanged(object oldValue, object newValue)
         {
-            if (oldValue is INotifyCollectionChanged oldItems)
-                oldItems.CollectionChanged -= OnCollectionChanged;
-            if (newValue is INotifyCollectionChanged newItems)
-                newItems.CollectionChanged += OnCollectionChanged;
+            Follow(oldValue, newValue, OnCollectionChanged);
             Rebuild();
+        }
+
+        /// <summary>Moves the handler of collection changes from the old items to the new ones.</summary>
+        internal static void Follow(object oldItems, object newItems, NotifyCollectionChangedEventHandler onChanged)
+        {
+            if (oldItems is INotifyCollectionChanged oldCollection)
+                oldCollection.CollectionChanged -= onChanged;
+            if (newItems is INotifyCollectionChanged newCollection)
+                newCollection.CollectionChanged += onChanged;
         }
 
         protected void Rebuild()

@@ -43,10 +43,7 @@ namespace Evrimex.CPDT.UICore.Controls
 
         private void OnItemsSourceChanged(object oldValue, object newValue)
         {
-            if (oldValue is INotifyCollectionChanged oldItems)
-                oldItems.CollectionChanged -= OnCollectionChanged;
-            if (newValue is INotifyCollectionChanged newItems)
-                newItems.CollectionChanged += OnCollectionChanged;
+            GridRepeater.Follow(oldValue, newValue, OnCollectionChanged);
             Rebuild();
         }
 

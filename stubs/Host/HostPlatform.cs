@@ -115,7 +115,7 @@ namespace Evrimex.CPDT.Host
 
         public Color GetNamedColor(string name) => Color.Default;
 
-        public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => Task.FromResult<Stream>(File.OpenRead(uri.LocalPath));
+        public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => throw new NotSupportedException("no network in this head");
 
         public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException("no isolated storage in this head");
 
