@@ -29,6 +29,7 @@ namespace Evrimex.CPDT.UICore
                 item.Children.Add(bulletLabel);
 
                 Label nameLabel = new Label();
+                nameLabel.SetValue(Grid.ColumnProperty, 1);
                 nameLabel.VerticalOptions = LayoutOptions.Start;
                 FormattedString nameText = new FormattedString();
 

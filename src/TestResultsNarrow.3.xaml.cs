@@ -267,18 +267,19 @@ namespace Evrimex.CPDT.UICore
                 };
                 on.Value = "24";
                 onPlatform.Platforms.Add(on);
-                on2.Platform = new List<string>(2)
+                on2.Platform = new List<string>(3)
                 {
                     "Android",
-                    "WPF"
+                    "WPF",
+                    "iOS"
                 };
                 // A height request of -1 means no fixed height, so the label takes its natural
                 // size on these platforms.
                 on2.Value = "-1";
                 onPlatform.Platforms.Add(on2);
                 // Converting OnPlatform to a double picks the value for the current runtime
-                // platform. On a platform listed in neither entry (for example iOS here), the
-                // default for double is used, which is 0.
+                // platform. On a platform listed in neither entry, the default for double is used,
+                // which is 0.
                 label2.SetValue(VisualElement.HeightRequestProperty, (double)onPlatform);
                 gridItem.Children.Add(label2);
                 bindingExtension6.Path = "ShowCurrentSpeed";

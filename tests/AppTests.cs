@@ -111,6 +111,8 @@ namespace Tests
             Assert.Equal(ViewModelContainer.L11n.StatusCompleted, DriveTest.StatusMessage);
             Assert.Contains("\\> " + ViewModelContainer.L11n.StatusCompleted, Program.PageText(page));
             Assert.Empty(Directory.GetFiles(Folder));
+            var name = Descendants(page).OfType<Label>().First(l => Program.PageText(l).StartsWith("Sequential write"));
+            Assert.Equal(1, Grid.GetColumn(name));
             var session = ViewModelContainer.TestSessionsViewModel.TestSessions[0];
             Assert.Equal(DriveTest.Results, session.Results);
             var csv = File.ReadAllLines(session.CsvFileName);

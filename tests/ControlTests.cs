@@ -77,6 +77,11 @@ namespace Tests
             Assert.Equal(6, view.RowDefinitions.Count);
             view.IsFooterVisible = false;
             Assert.Equal(5, view.RowDefinitions.Count);
+
+            // The footer's status message takes its natural height on iOS too.
+            Platform = Evrimex.CPDT.Host.HostPlatform.Install(Device.iOS);
+            var status = new TestResultsNarrow().Children.OfType<Label>().First(l => l.Text == ViewModelContainer.L11n.PreparingFile);
+            Assert.Equal(-1, status.HeightRequest);
         }
 
         [Fact]
