@@ -10,7 +10,7 @@ namespace Evrimex.CPDT.UICore
 {
     public partial class TestResultsNarrow : Evrimex.CPDT.UICore.TestResultsBase
     {
-        private sealed partial class q
+        private sealed partial class ResultItemTemplate
         {
             internal object LoadDataTemplate()
             {

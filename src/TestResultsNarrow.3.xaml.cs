@@ -10,7 +10,7 @@ namespace Evrimex.CPDT.UICore
 {
     public partial class TestResultsNarrow : TestResultsBase
     {
-        private sealed partial class r
+        private sealed partial class ResultFooterTemplate
         {
             /// <summary>
             /// Builds one row of the narrow results list. The grid item holds the title label
@@ -114,7 +114,7 @@ namespace Evrimex.CPDT.UICore
                 xmlNamespaceResolver.Add("anim", "clr-namespace:Evrimex.CPDT.UICore.Animations");
                 xmlNamespaceResolver.Add("vm", "clr-namespace:Evrimex.CPDT.UICore.ViewModels");
                 xmlNamespaceResolver.Add("local", "clr-namespace:Evrimex.CPDT.UICore");
-                xamlServiceProvider3.Add(typeFromHandle2, new XamlTypeResolver(xmlNamespaceResolver, typeof(r).GetTypeInfo().Assembly));
+                xamlServiceProvider3.Add(typeFromHandle2, new XamlTypeResolver(xmlNamespaceResolver, typeof(ResultFooterTemplate).GetTypeInfo().Assembly));
                 // The line and column given here are only used to locate errors in the markup.
                 // They do not change how the converter is resolved.
                 xamlServiceProvider.Add(typeof(IXmlLineInfoProvider), new XmlLineInfoProvider(new XmlLineInfo(145, 35)));
@@ -162,7 +162,7 @@ namespace Evrimex.CPDT.UICore
                 xmlNamespaceResolver2.Add("anim", "clr-namespace:Evrimex.CPDT.UICore.Animations");
                 xmlNamespaceResolver2.Add("vm", "clr-namespace:Evrimex.CPDT.UICore.ViewModels");
                 xmlNamespaceResolver2.Add("local", "clr-namespace:Evrimex.CPDT.UICore");
-                xamlServiceProvider6.Add(typeFromHandle4, new XamlTypeResolver(xmlNamespaceResolver2, typeof(r).GetTypeInfo().Assembly));
+                xamlServiceProvider6.Add(typeFromHandle4, new XamlTypeResolver(xmlNamespaceResolver2, typeof(ResultFooterTemplate).GetTypeInfo().Assembly));
                 xamlServiceProvider4.Add(typeof(IXmlLineInfoProvider), new XmlLineInfoProvider(new XmlLineInfo(146, 35)));
                 object converter2 = ((IMarkupExtension)staticResourceExtension12).ProvideValue(xamlServiceProvider4);
                 bindingExtension2.Converter = (Xamarin.Forms.IValueConverter)converter2;
@@ -203,7 +203,7 @@ namespace Evrimex.CPDT.UICore
                 xmlNamespaceResolver3.Add("anim", "clr-namespace:Evrimex.CPDT.UICore.Animations");
                 xmlNamespaceResolver3.Add("vm", "clr-namespace:Evrimex.CPDT.UICore.ViewModels");
                 xmlNamespaceResolver3.Add("local", "clr-namespace:Evrimex.CPDT.UICore");
-                xamlServiceProvider9.Add(typeFromHandle6, new XamlTypeResolver(xmlNamespaceResolver3, typeof(r).GetTypeInfo().Assembly));
+                xamlServiceProvider9.Add(typeFromHandle6, new XamlTypeResolver(xmlNamespaceResolver3, typeof(ResultFooterTemplate).GetTypeInfo().Assembly));
                 xamlServiceProvider7.Add(typeof(IXmlLineInfoProvider), new XmlLineInfoProvider(new XmlLineInfo(147, 35)));
                 object converter3 = ((IMarkupExtension)staticResourceExtension13).ProvideValue(xamlServiceProvider7);
                 bindingExtension3.Converter = (Xamarin.Forms.IValueConverter)converter3;
@@ -247,7 +247,7 @@ namespace Evrimex.CPDT.UICore
                 xmlNamespaceResolver4.Add("anim", "clr-namespace:Evrimex.CPDT.UICore.Animations");
                 xmlNamespaceResolver4.Add("vm", "clr-namespace:Evrimex.CPDT.UICore.ViewModels");
                 xmlNamespaceResolver4.Add("local", "clr-namespace:Evrimex.CPDT.UICore");
-                xamlServiceProvider12.Add(typeFromHandle8, new XamlTypeResolver(xmlNamespaceResolver4, typeof(r).GetTypeInfo().Assembly));
+                xamlServiceProvider12.Add(typeFromHandle8, new XamlTypeResolver(xmlNamespaceResolver4, typeof(ResultFooterTemplate).GetTypeInfo().Assembly));
                 xamlServiceProvider10.Add(typeof(IXmlLineInfoProvider), new XmlLineInfoProvider(new XmlLineInfo(153, 103)));
                 object style = ((IMarkupExtension)staticResourceExtension14).ProvideValue(xamlServiceProvider10);
                 label2.Style = (Style)style;
@@ -309,7 +309,7 @@ namespace Evrimex.CPDT.UICore
                 xmlNamespaceResolver5.Add("anim", "clr-namespace:Evrimex.CPDT.UICore.Animations");
                 xmlNamespaceResolver5.Add("vm", "clr-namespace:Evrimex.CPDT.UICore.ViewModels");
                 xmlNamespaceResolver5.Add("local", "clr-namespace:Evrimex.CPDT.UICore");
-                xamlServiceProvider15.Add(typeFromHandle10, new XamlTypeResolver(xmlNamespaceResolver5, typeof(r).GetTypeInfo().Assembly));
+                xamlServiceProvider15.Add(typeFromHandle10, new XamlTypeResolver(xmlNamespaceResolver5, typeof(ResultFooterTemplate).GetTypeInfo().Assembly));
                 xamlServiceProvider13.Add(typeof(IXmlLineInfoProvider), new XmlLineInfoProvider(new XmlLineInfo(163, 63)));
                 object style2 = ((IMarkupExtension)staticResourceExtension15).ProvideValue(xamlServiceProvider13);
                 label3.Style = (Style)style2;
@@ -345,7 +345,7 @@ namespace Evrimex.CPDT.UICore
                 xmlNamespaceResolver6.Add("anim", "clr-namespace:Evrimex.CPDT.UICore.Animations");
                 xmlNamespaceResolver6.Add("vm", "clr-namespace:Evrimex.CPDT.UICore.ViewModels");
                 xmlNamespaceResolver6.Add("local", "clr-namespace:Evrimex.CPDT.UICore");
-                xamlServiceProvider18.Add(typeFromHandle12, new XamlTypeResolver(xmlNamespaceResolver6, typeof(r).GetTypeInfo().Assembly));
+                xamlServiceProvider18.Add(typeFromHandle12, new XamlTypeResolver(xmlNamespaceResolver6, typeof(ResultFooterTemplate).GetTypeInfo().Assembly));
                 xamlServiceProvider16.Add(typeof(IXmlLineInfoProvider), new XmlLineInfoProvider(new XmlLineInfo(166, 35)));
                 object converter4 = ((IMarkupExtension)staticResourceExtension16).ProvideValue(xamlServiceProvider16);
                 bindingExtension7.Converter = (Xamarin.Forms.IValueConverter)converter4;
@@ -383,7 +383,7 @@ namespace Evrimex.CPDT.UICore
                 xmlNamespaceResolver7.Add("anim", "clr-namespace:Evrimex.CPDT.UICore.Animations");
                 xmlNamespaceResolver7.Add("vm", "clr-namespace:Evrimex.CPDT.UICore.ViewModels");
                 xmlNamespaceResolver7.Add("local", "clr-namespace:Evrimex.CPDT.UICore");
-                xamlServiceProvider21.Add(typeFromHandle14, new XamlTypeResolver(xmlNamespaceResolver7, typeof(r).GetTypeInfo().Assembly));
+                xamlServiceProvider21.Add(typeFromHandle14, new XamlTypeResolver(xmlNamespaceResolver7, typeof(ResultFooterTemplate).GetTypeInfo().Assembly));
                 xamlServiceProvider19.Add(typeof(IXmlLineInfoProvider), new XmlLineInfoProvider(new XmlLineInfo(167, 35)));
                 object converter5 = ((IMarkupExtension)staticResourceExtension17).ProvideValue(xamlServiceProvider19);
                 bindingExtension8.Converter = (Xamarin.Forms.IValueConverter)converter5;
@@ -421,7 +421,7 @@ namespace Evrimex.CPDT.UICore
                 xmlNamespaceResolver8.Add("anim", "clr-namespace:Evrimex.CPDT.UICore.Animations");
                 xmlNamespaceResolver8.Add("vm", "clr-namespace:Evrimex.CPDT.UICore.ViewModels");
                 xmlNamespaceResolver8.Add("local", "clr-namespace:Evrimex.CPDT.UICore");
-                xamlServiceProvider24.Add(typeFromHandle16, new XamlTypeResolver(xmlNamespaceResolver8, typeof(r).GetTypeInfo().Assembly));
+                xamlServiceProvider24.Add(typeFromHandle16, new XamlTypeResolver(xmlNamespaceResolver8, typeof(ResultFooterTemplate).GetTypeInfo().Assembly));
                 xamlServiceProvider22.Add(typeof(IXmlLineInfoProvider), new XmlLineInfoProvider(new XmlLineInfo(167, 159)));
                 object style3 = ((IMarkupExtension)staticResourceExtension18).ProvideValue(xamlServiceProvider22);
                 span5.Style = (Style)style3;
@@ -483,7 +483,7 @@ namespace Evrimex.CPDT.UICore
                 xmlNamespaceResolver9.Add("anim", "clr-namespace:Evrimex.CPDT.UICore.Animations");
                 xmlNamespaceResolver9.Add("vm", "clr-namespace:Evrimex.CPDT.UICore.ViewModels");
                 xmlNamespaceResolver9.Add("local", "clr-namespace:Evrimex.CPDT.UICore");
-                xamlServiceProvider27.Add(typeFromHandle18, new XamlTypeResolver(xmlNamespaceResolver9, typeof(r).GetTypeInfo().Assembly));
+                xamlServiceProvider27.Add(typeFromHandle18, new XamlTypeResolver(xmlNamespaceResolver9, typeof(ResultFooterTemplate).GetTypeInfo().Assembly));
                 xamlServiceProvider25.Add(typeof(IXmlLineInfoProvider), new XmlLineInfoProvider(new XmlLineInfo(179, 181)));
                 object value20 = ((IMarkupExtension)staticResourceExtension19).ProvideValue(xamlServiceProvider25);
                 timeSeriesGraph.Color = (Xamarin.Forms.Color)value20;
@@ -558,7 +558,7 @@ namespace Evrimex.CPDT.UICore
                 xmlNamespaceResolver10.Add("anim", "clr-namespace:Evrimex.CPDT.UICore.Animations");
                 xmlNamespaceResolver10.Add("vm", "clr-namespace:Evrimex.CPDT.UICore.ViewModels");
                 xmlNamespaceResolver10.Add("local", "clr-namespace:Evrimex.CPDT.UICore");
-                xamlServiceProvider30.Add(typeFromHandle20, new XamlTypeResolver(xmlNamespaceResolver10, typeof(r).GetTypeInfo().Assembly));
+                xamlServiceProvider30.Add(typeFromHandle20, new XamlTypeResolver(xmlNamespaceResolver10, typeof(ResultFooterTemplate).GetTypeInfo().Assembly));
                 xamlServiceProvider28.Add(typeof(IXmlLineInfoProvider), new XmlLineInfoProvider(new XmlLineInfo(190, 38)));
                 object value23 = ((IMarkupExtension)staticResourceExtension20).ProvideValue(xamlServiceProvider28);
                 histogramGraph.Color = (Xamarin.Forms.Color)value23;

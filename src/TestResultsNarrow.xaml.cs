@@ -10,27 +10,27 @@ namespace Evrimex.CPDT.UICore
             // Applies the XAML: five rows, per-platform row heights and column widths.
             InitializeComponent();
             var parents = new object[] { this };
-            ItemTemplate = new DataTemplate(() => new q(parents).LoadDataTemplate());
-            FooterTemplate = new DataTemplate(() => new r(parents).LoadDataTemplate());
+            ItemTemplate = new DataTemplate(() => new ResultItemTemplate(parents).LoadDataTemplate());
+            FooterTemplate = new DataTemplate(() => new ResultFooterTemplate(parents).LoadDataTemplate());
         }
 
-        private sealed partial class q
+        private sealed partial class ResultItemTemplate
         {
             /// <summary>The template's parents, the view itself among them, for FindResource.</summary>
             private readonly object[] parentValues;
 
-            internal q(object[] parentValues)
+            internal ResultItemTemplate(object[] parentValues)
             {
                 this.parentValues = parentValues;
             }
         }
 
-        private sealed partial class r
+        private sealed partial class ResultFooterTemplate
         {
             /// <summary>The template's parents, the view itself among them, for the StaticResource look-ups.</summary>
             private readonly object[] parentValues;
 
-            internal r(object[] parentValues)
+            internal ResultFooterTemplate(object[] parentValues)
             {
                 this.parentValues = parentValues;
             }
