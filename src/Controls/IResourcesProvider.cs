@@ -4,7 +4,7 @@ namespace Evrimex.CPDT.UICore.Controls
 {
     /// <summary>
     /// An element whose resource dictionary a template's own resource look-up searches (the row
-    /// code in TestResultsNarrow.2.xaml.cs); Xamarin.Forms keeps its interface of that name to itself.
+    /// code in TestResultsNarrow.ResultItemTemplate.cs); Xamarin.Forms keeps its interface of that name to itself.
     /// </summary>
     public interface IResourcesProvider
     {
