@@ -83,29 +83,22 @@ namespace Evrimex.CPDT.UICore
                 // instead of being cut off in the narrow column.
                 label.SetValue(Label.LineBreakModeProperty, LineBreakMode.WordWrap);
                 staticResourceExtension.Key = "KeyToL11n";
-                StaticResourceExtension staticResourceExtension11 = staticResourceExtension;
                 XamlServiceProvider xamlServiceProvider = new XamlServiceProvider();
-                XamlServiceProvider xamlServiceProvider2 = xamlServiceProvider;
-                System.Type typeFromHandle = typeof(IProvideValueTarget);
-                int num;
                 // Each markup extension gets a parent chain with the nearest object first
                 // (binding, span, formatted string, label, grid item), followed by the template's
                 // outer parents copied from parentValues. A StaticResource lookup walks this chain
                 // to find the resource dictionary that defines the key, so the order matters: an
                 // element left out of the chain cannot supply its own resources.
-                object[] array = new object[(num = parentValues.Length) + 5];
-                System.Array.Copy(parentValues, 0, array, 5, num);
+                object[] array = new object[parentValues.Length + 5];
+                System.Array.Copy(parentValues, 0, array, 5, parentValues.Length);
                 array[0] = bindingExtension;
                 array[1] = span;
                 array[2] = formattedString;
                 array[3] = label;
                 array[4] = gridItem;
                 SimpleValueTargetProvider value2 = new SimpleValueTargetProvider(array, typeof(BindingExtension).GetRuntimeProperty("Converter"), value);
-                object value3 = value2;
-                xamlServiceProvider2.Add(typeFromHandle, value2);
-                xamlServiceProvider.Add(typeof(IReferenceProvider), value3);
-                XamlServiceProvider xamlServiceProvider3 = xamlServiceProvider;
-                System.Type typeFromHandle2 = typeof(IXamlTypeResolver);
+                xamlServiceProvider.Add(typeof(IProvideValueTarget), value2);
+                xamlServiceProvider.Add(typeof(IReferenceProvider), value2);
                 XmlNamespaceResolver xmlNamespaceResolver = new XmlNamespaceResolver();
                 xmlNamespaceResolver.Add("", "http://xamarin.com/schemas/2014/forms");
                 xmlNamespaceResolver.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
@@ -114,15 +107,14 @@ namespace Evrimex.CPDT.UICore
                 xmlNamespaceResolver.Add("anim", "clr-namespace:Evrimex.CPDT.UICore.Animations");
                 xmlNamespaceResolver.Add("vm", "clr-namespace:Evrimex.CPDT.UICore.ViewModels");
                 xmlNamespaceResolver.Add("local", "clr-namespace:Evrimex.CPDT.UICore");
-                xamlServiceProvider3.Add(typeFromHandle2, new XamlTypeResolver(xmlNamespaceResolver, typeof(ResultFooterTemplate).GetTypeInfo().Assembly));
+                xamlServiceProvider.Add(typeof(IXamlTypeResolver), new XamlTypeResolver(xmlNamespaceResolver, typeof(ResultFooterTemplate).GetTypeInfo().Assembly));
                 // The line and column given here are only used to locate errors in the markup.
                 // They do not change how the converter is resolved.
                 xamlServiceProvider.Add(typeof(IXmlLineInfoProvider), new XmlLineInfoProvider(new XmlLineInfo(145, 35)));
                 // The static resource is resolved right away, while the template is being built.
                 // If the key is not found, the exception is thrown here, so a missing key fails
                 // when the row is created rather than when its bindings update.
-                object converter = ((IMarkupExtension)staticResourceExtension11).ProvideValue(xamlServiceProvider);
-                bindingExtension.Converter = (Xamarin.Forms.IValueConverter)converter;
+                bindingExtension.Converter = (IValueConverter)staticResourceExtension.ProvideValue(xamlServiceProvider);
                 // The bindings have no Source, so they resolve against the row's BindingContext.
                 // CurrentTest, BlockSizeBytes and the other paths must be properties of whatever
                 // object each row is bound to.
@@ -136,24 +128,17 @@ namespace Evrimex.CPDT.UICore
                 // count, but one turns it into a number and the other into a unit.
                 bindingExtension2.StringFormat = " [{0}";
                 staticResourceExtension2.Key = "BytesToAutoShort";
-                StaticResourceExtension staticResourceExtension12 = staticResourceExtension2;
                 XamlServiceProvider xamlServiceProvider4 = new XamlServiceProvider();
-                XamlServiceProvider xamlServiceProvider5 = xamlServiceProvider4;
-                System.Type typeFromHandle3 = typeof(IProvideValueTarget);
-                int num2;
-                object[] array2 = new object[(num2 = parentValues.Length) + 5];
-                System.Array.Copy(parentValues, 0, array2, 5, num2);
+                object[] array2 = new object[parentValues.Length + 5];
+                System.Array.Copy(parentValues, 0, array2, 5, parentValues.Length);
                 array2[0] = bindingExtension2;
                 array2[1] = span2;
                 array2[2] = formattedString;
                 array2[3] = label;
                 array2[4] = gridItem;
                 SimpleValueTargetProvider value4 = new SimpleValueTargetProvider(array2, typeof(BindingExtension).GetRuntimeProperty("Converter"), value);
-                object value5 = value4;
-                xamlServiceProvider5.Add(typeFromHandle3, value4);
-                xamlServiceProvider4.Add(typeof(IReferenceProvider), value5);
-                XamlServiceProvider xamlServiceProvider6 = xamlServiceProvider4;
-                System.Type typeFromHandle4 = typeof(IXamlTypeResolver);
+                xamlServiceProvider4.Add(typeof(IProvideValueTarget), value4);
+                xamlServiceProvider4.Add(typeof(IReferenceProvider), value4);
                 XmlNamespaceResolver xmlNamespaceResolver2 = new XmlNamespaceResolver();
                 xmlNamespaceResolver2.Add("", "http://xamarin.com/schemas/2014/forms");
                 xmlNamespaceResolver2.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
@@ -162,10 +147,9 @@ namespace Evrimex.CPDT.UICore
                 xmlNamespaceResolver2.Add("anim", "clr-namespace:Evrimex.CPDT.UICore.Animations");
                 xmlNamespaceResolver2.Add("vm", "clr-namespace:Evrimex.CPDT.UICore.ViewModels");
                 xmlNamespaceResolver2.Add("local", "clr-namespace:Evrimex.CPDT.UICore");
-                xamlServiceProvider6.Add(typeFromHandle4, new XamlTypeResolver(xmlNamespaceResolver2, typeof(ResultFooterTemplate).GetTypeInfo().Assembly));
+                xamlServiceProvider4.Add(typeof(IXamlTypeResolver), new XamlTypeResolver(xmlNamespaceResolver2, typeof(ResultFooterTemplate).GetTypeInfo().Assembly));
                 xamlServiceProvider4.Add(typeof(IXmlLineInfoProvider), new XmlLineInfoProvider(new XmlLineInfo(146, 35)));
-                object converter2 = ((IMarkupExtension)staticResourceExtension12).ProvideValue(xamlServiceProvider4);
-                bindingExtension2.Converter = (Xamarin.Forms.IValueConverter)converter2;
+                bindingExtension2.Converter = (IValueConverter)staticResourceExtension2.ProvideValue(xamlServiceProvider4);
                 // This is the same path as the unit span below. Each converter takes the raw byte
                 // count on its own, so the number and the unit stay consistent only while both
                 // converters round and scale the same way.
@@ -177,24 +161,17 @@ namespace Evrimex.CPDT.UICore
                 // the number from the previous span.
                 bindingExtension3.StringFormat = "{0}]";
                 staticResourceExtension3.Key = "BytesToAutoUnit";
-                StaticResourceExtension staticResourceExtension13 = staticResourceExtension3;
                 XamlServiceProvider xamlServiceProvider7 = new XamlServiceProvider();
-                XamlServiceProvider xamlServiceProvider8 = xamlServiceProvider7;
-                System.Type typeFromHandle5 = typeof(IProvideValueTarget);
-                int num3;
-                object[] array3 = new object[(num3 = parentValues.Length) + 5];
-                System.Array.Copy(parentValues, 0, array3, 5, num3);
+                object[] array3 = new object[parentValues.Length + 5];
+                System.Array.Copy(parentValues, 0, array3, 5, parentValues.Length);
                 array3[0] = bindingExtension3;
                 array3[1] = span3;
                 array3[2] = formattedString;
                 array3[3] = label;
                 array3[4] = gridItem;
                 SimpleValueTargetProvider value6 = new SimpleValueTargetProvider(array3, typeof(BindingExtension).GetRuntimeProperty("Converter"), value);
-                object value7 = value6;
-                xamlServiceProvider8.Add(typeFromHandle5, value6);
-                xamlServiceProvider7.Add(typeof(IReferenceProvider), value7);
-                XamlServiceProvider xamlServiceProvider9 = xamlServiceProvider7;
-                System.Type typeFromHandle6 = typeof(IXamlTypeResolver);
+                xamlServiceProvider7.Add(typeof(IProvideValueTarget), value6);
+                xamlServiceProvider7.Add(typeof(IReferenceProvider), value6);
                 XmlNamespaceResolver xmlNamespaceResolver3 = new XmlNamespaceResolver();
                 xmlNamespaceResolver3.Add("", "http://xamarin.com/schemas/2014/forms");
                 xmlNamespaceResolver3.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
@@ -203,10 +180,9 @@ namespace Evrimex.CPDT.UICore
                 xmlNamespaceResolver3.Add("anim", "clr-namespace:Evrimex.CPDT.UICore.Animations");
                 xmlNamespaceResolver3.Add("vm", "clr-namespace:Evrimex.CPDT.UICore.ViewModels");
                 xmlNamespaceResolver3.Add("local", "clr-namespace:Evrimex.CPDT.UICore");
-                xamlServiceProvider9.Add(typeFromHandle6, new XamlTypeResolver(xmlNamespaceResolver3, typeof(ResultFooterTemplate).GetTypeInfo().Assembly));
+                xamlServiceProvider7.Add(typeof(IXamlTypeResolver), new XamlTypeResolver(xmlNamespaceResolver3, typeof(ResultFooterTemplate).GetTypeInfo().Assembly));
                 xamlServiceProvider7.Add(typeof(IXmlLineInfoProvider), new XmlLineInfoProvider(new XmlLineInfo(147, 35)));
-                object converter3 = ((IMarkupExtension)staticResourceExtension13).ProvideValue(xamlServiceProvider7);
-                bindingExtension3.Converter = (Xamarin.Forms.IValueConverter)converter3;
+                bindingExtension3.Converter = (IValueConverter)staticResourceExtension3.ProvideValue(xamlServiceProvider7);
                 bindingExtension3.Path = "BlockSizeBytes";
                 BindingBase bindingBase3 = ((Xamarin.Forms.Xaml.IMarkupExtension<BindingBase>)bindingExtension3).ProvideValue(null);
                 span3.SetBinding(Span.TextProperty, bindingBase3);
@@ -224,21 +200,14 @@ namespace Evrimex.CPDT.UICore
                 BindingBase bindingBase5 = ((Xamarin.Forms.Xaml.IMarkupExtension<BindingBase>)bindingExtension5).ProvideValue(null);
                 label2.SetBinding(VisualElement.IsVisibleProperty, bindingBase5);
                 staticResourceExtension4.Key = "GrayedLabel";
-                StaticResourceExtension staticResourceExtension14 = staticResourceExtension4;
                 XamlServiceProvider xamlServiceProvider10 = new XamlServiceProvider();
-                XamlServiceProvider xamlServiceProvider11 = xamlServiceProvider10;
-                System.Type typeFromHandle7 = typeof(IProvideValueTarget);
-                int num4;
-                object[] array4 = new object[(num4 = parentValues.Length) + 2];
-                System.Array.Copy(parentValues, 0, array4, 2, num4);
+                object[] array4 = new object[parentValues.Length + 2];
+                System.Array.Copy(parentValues, 0, array4, 2, parentValues.Length);
                 array4[0] = label2;
                 array4[1] = gridItem;
                 SimpleValueTargetProvider value8 = new SimpleValueTargetProvider(array4, VisualElement.StyleProperty, value);
-                object value9 = value8;
-                xamlServiceProvider11.Add(typeFromHandle7, value8);
-                xamlServiceProvider10.Add(typeof(IReferenceProvider), value9);
-                XamlServiceProvider xamlServiceProvider12 = xamlServiceProvider10;
-                System.Type typeFromHandle8 = typeof(IXamlTypeResolver);
+                xamlServiceProvider10.Add(typeof(IProvideValueTarget), value8);
+                xamlServiceProvider10.Add(typeof(IReferenceProvider), value8);
                 XmlNamespaceResolver xmlNamespaceResolver4 = new XmlNamespaceResolver();
                 xmlNamespaceResolver4.Add("", "http://xamarin.com/schemas/2014/forms");
                 xmlNamespaceResolver4.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
@@ -247,10 +216,9 @@ namespace Evrimex.CPDT.UICore
                 xmlNamespaceResolver4.Add("anim", "clr-namespace:Evrimex.CPDT.UICore.Animations");
                 xmlNamespaceResolver4.Add("vm", "clr-namespace:Evrimex.CPDT.UICore.ViewModels");
                 xmlNamespaceResolver4.Add("local", "clr-namespace:Evrimex.CPDT.UICore");
-                xamlServiceProvider12.Add(typeFromHandle8, new XamlTypeResolver(xmlNamespaceResolver4, typeof(ResultFooterTemplate).GetTypeInfo().Assembly));
+                xamlServiceProvider10.Add(typeof(IXamlTypeResolver), new XamlTypeResolver(xmlNamespaceResolver4, typeof(ResultFooterTemplate).GetTypeInfo().Assembly));
                 xamlServiceProvider10.Add(typeof(IXmlLineInfoProvider), new XmlLineInfoProvider(new XmlLineInfo(153, 103)));
-                object style = ((IMarkupExtension)staticResourceExtension14).ProvideValue(xamlServiceProvider10);
-                label2.Style = (Style)style;
+                label2.Style = (Style)staticResourceExtension4.ProvideValue(xamlServiceProvider10);
                 label2.SetValue(View.HorizontalOptionsProperty, LayoutOptions.Fill);
                 label2.SetValue(View.VerticalOptionsProperty, LayoutOptions.CenterAndExpand);
                 // The text sits at the top of the label, so a message that is shorter than the
@@ -286,21 +254,14 @@ namespace Evrimex.CPDT.UICore
                 BindingBase bindingBase6 = ((Xamarin.Forms.Xaml.IMarkupExtension<BindingBase>)bindingExtension6).ProvideValue(null);
                 label3.SetBinding(VisualElement.IsVisibleProperty, bindingBase6);
                 staticResourceExtension5.Key = "AccentedLabel";
-                StaticResourceExtension staticResourceExtension15 = staticResourceExtension5;
                 XamlServiceProvider xamlServiceProvider13 = new XamlServiceProvider();
-                XamlServiceProvider xamlServiceProvider14 = xamlServiceProvider13;
-                System.Type typeFromHandle9 = typeof(IProvideValueTarget);
-                int num5;
-                object[] array5 = new object[(num5 = parentValues.Length) + 2];
-                System.Array.Copy(parentValues, 0, array5, 2, num5);
+                object[] array5 = new object[parentValues.Length + 2];
+                System.Array.Copy(parentValues, 0, array5, 2, parentValues.Length);
                 array5[0] = label3;
                 array5[1] = gridItem;
                 SimpleValueTargetProvider value10 = new SimpleValueTargetProvider(array5, VisualElement.StyleProperty, value);
-                object value11 = value10;
-                xamlServiceProvider14.Add(typeFromHandle9, value10);
-                xamlServiceProvider13.Add(typeof(IReferenceProvider), value11);
-                XamlServiceProvider xamlServiceProvider15 = xamlServiceProvider13;
-                System.Type typeFromHandle10 = typeof(IXamlTypeResolver);
+                xamlServiceProvider13.Add(typeof(IProvideValueTarget), value10);
+                xamlServiceProvider13.Add(typeof(IReferenceProvider), value10);
                 XmlNamespaceResolver xmlNamespaceResolver5 = new XmlNamespaceResolver();
                 xmlNamespaceResolver5.Add("", "http://xamarin.com/schemas/2014/forms");
                 xmlNamespaceResolver5.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
@@ -309,34 +270,26 @@ namespace Evrimex.CPDT.UICore
                 xmlNamespaceResolver5.Add("anim", "clr-namespace:Evrimex.CPDT.UICore.Animations");
                 xmlNamespaceResolver5.Add("vm", "clr-namespace:Evrimex.CPDT.UICore.ViewModels");
                 xmlNamespaceResolver5.Add("local", "clr-namespace:Evrimex.CPDT.UICore");
-                xamlServiceProvider15.Add(typeFromHandle10, new XamlTypeResolver(xmlNamespaceResolver5, typeof(ResultFooterTemplate).GetTypeInfo().Assembly));
+                xamlServiceProvider13.Add(typeof(IXamlTypeResolver), new XamlTypeResolver(xmlNamespaceResolver5, typeof(ResultFooterTemplate).GetTypeInfo().Assembly));
                 xamlServiceProvider13.Add(typeof(IXmlLineInfoProvider), new XmlLineInfoProvider(new XmlLineInfo(163, 63)));
-                object style2 = ((IMarkupExtension)staticResourceExtension15).ProvideValue(xamlServiceProvider13);
-                label3.Style = (Style)style2;
+                label3.Style = (Style)staticResourceExtension5.ProvideValue(xamlServiceProvider13);
                 label3.SetValue(View.VerticalOptionsProperty, LayoutOptions.CenterAndExpand);
                 label3.SetValue(Grid.ColumnProperty, 1);
                 // The current speed is split like the title: one span holds the number and the
                 // other holds the unit. Both are bound to RecentResultMbps and use different
                 // converters.
                 staticResourceExtension6.Key = "MbPerSecondToAuto";
-                StaticResourceExtension staticResourceExtension16 = staticResourceExtension6;
                 XamlServiceProvider xamlServiceProvider16 = new XamlServiceProvider();
-                XamlServiceProvider xamlServiceProvider17 = xamlServiceProvider16;
-                System.Type typeFromHandle11 = typeof(IProvideValueTarget);
-                int num6;
-                object[] array6 = new object[(num6 = parentValues.Length) + 5];
-                System.Array.Copy(parentValues, 0, array6, 5, num6);
+                object[] array6 = new object[parentValues.Length + 5];
+                System.Array.Copy(parentValues, 0, array6, 5, parentValues.Length);
                 array6[0] = bindingExtension7;
                 array6[1] = span4;
                 array6[2] = formattedString2;
                 array6[3] = label3;
                 array6[4] = gridItem;
                 SimpleValueTargetProvider value12 = new SimpleValueTargetProvider(array6, typeof(BindingExtension).GetRuntimeProperty("Converter"), value);
-                object value13 = value12;
-                xamlServiceProvider17.Add(typeFromHandle11, value12);
-                xamlServiceProvider16.Add(typeof(IReferenceProvider), value13);
-                XamlServiceProvider xamlServiceProvider18 = xamlServiceProvider16;
-                System.Type typeFromHandle12 = typeof(IXamlTypeResolver);
+                xamlServiceProvider16.Add(typeof(IProvideValueTarget), value12);
+                xamlServiceProvider16.Add(typeof(IReferenceProvider), value12);
                 XmlNamespaceResolver xmlNamespaceResolver6 = new XmlNamespaceResolver();
                 xmlNamespaceResolver6.Add("", "http://xamarin.com/schemas/2014/forms");
                 xmlNamespaceResolver6.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
@@ -345,10 +298,9 @@ namespace Evrimex.CPDT.UICore
                 xmlNamespaceResolver6.Add("anim", "clr-namespace:Evrimex.CPDT.UICore.Animations");
                 xmlNamespaceResolver6.Add("vm", "clr-namespace:Evrimex.CPDT.UICore.ViewModels");
                 xmlNamespaceResolver6.Add("local", "clr-namespace:Evrimex.CPDT.UICore");
-                xamlServiceProvider18.Add(typeFromHandle12, new XamlTypeResolver(xmlNamespaceResolver6, typeof(ResultFooterTemplate).GetTypeInfo().Assembly));
+                xamlServiceProvider16.Add(typeof(IXamlTypeResolver), new XamlTypeResolver(xmlNamespaceResolver6, typeof(ResultFooterTemplate).GetTypeInfo().Assembly));
                 xamlServiceProvider16.Add(typeof(IXmlLineInfoProvider), new XmlLineInfoProvider(new XmlLineInfo(166, 35)));
-                object converter4 = ((IMarkupExtension)staticResourceExtension16).ProvideValue(xamlServiceProvider16);
-                bindingExtension7.Converter = (Xamarin.Forms.IValueConverter)converter4;
+                bindingExtension7.Converter = (IValueConverter)staticResourceExtension6.ProvideValue(xamlServiceProvider16);
                 bindingExtension7.Path = "RecentResultMbps";
                 BindingBase bindingBase7 = ((Xamarin.Forms.Xaml.IMarkupExtension<BindingBase>)bindingExtension7).ProvideValue(null);
                 span4.SetBinding(Span.TextProperty, bindingBase7);
@@ -357,24 +309,17 @@ namespace Evrimex.CPDT.UICore
                 // never written back to RecentResultMbps.
                 bindingExtension8.Mode = BindingMode.OneWay;
                 staticResourceExtension7.Key = "MbPerSecondToAutoUnit";
-                StaticResourceExtension staticResourceExtension17 = staticResourceExtension7;
                 XamlServiceProvider xamlServiceProvider19 = new XamlServiceProvider();
-                XamlServiceProvider xamlServiceProvider20 = xamlServiceProvider19;
-                System.Type typeFromHandle13 = typeof(IProvideValueTarget);
-                int num7;
-                object[] array7 = new object[(num7 = parentValues.Length) + 5];
-                System.Array.Copy(parentValues, 0, array7, 5, num7);
+                object[] array7 = new object[parentValues.Length + 5];
+                System.Array.Copy(parentValues, 0, array7, 5, parentValues.Length);
                 array7[0] = bindingExtension8;
                 array7[1] = span5;
                 array7[2] = formattedString2;
                 array7[3] = label3;
                 array7[4] = gridItem;
                 SimpleValueTargetProvider value14 = new SimpleValueTargetProvider(array7, typeof(BindingExtension).GetRuntimeProperty("Converter"), value);
-                object value15 = value14;
-                xamlServiceProvider20.Add(typeFromHandle13, value14);
-                xamlServiceProvider19.Add(typeof(IReferenceProvider), value15);
-                XamlServiceProvider xamlServiceProvider21 = xamlServiceProvider19;
-                System.Type typeFromHandle14 = typeof(IXamlTypeResolver);
+                xamlServiceProvider19.Add(typeof(IProvideValueTarget), value14);
+                xamlServiceProvider19.Add(typeof(IReferenceProvider), value14);
                 XmlNamespaceResolver xmlNamespaceResolver7 = new XmlNamespaceResolver();
                 xmlNamespaceResolver7.Add("", "http://xamarin.com/schemas/2014/forms");
                 xmlNamespaceResolver7.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
@@ -383,10 +328,9 @@ namespace Evrimex.CPDT.UICore
                 xmlNamespaceResolver7.Add("anim", "clr-namespace:Evrimex.CPDT.UICore.Animations");
                 xmlNamespaceResolver7.Add("vm", "clr-namespace:Evrimex.CPDT.UICore.ViewModels");
                 xmlNamespaceResolver7.Add("local", "clr-namespace:Evrimex.CPDT.UICore");
-                xamlServiceProvider21.Add(typeFromHandle14, new XamlTypeResolver(xmlNamespaceResolver7, typeof(ResultFooterTemplate).GetTypeInfo().Assembly));
+                xamlServiceProvider19.Add(typeof(IXamlTypeResolver), new XamlTypeResolver(xmlNamespaceResolver7, typeof(ResultFooterTemplate).GetTypeInfo().Assembly));
                 xamlServiceProvider19.Add(typeof(IXmlLineInfoProvider), new XmlLineInfoProvider(new XmlLineInfo(167, 35)));
-                object converter5 = ((IMarkupExtension)staticResourceExtension17).ProvideValue(xamlServiceProvider19);
-                bindingExtension8.Converter = (Xamarin.Forms.IValueConverter)converter5;
+                bindingExtension8.Converter = (IValueConverter)staticResourceExtension7.ProvideValue(xamlServiceProvider19);
                 // The leading newline puts the unit on its own line below the number. This keeps
                 // the label within the narrow fixed width set below.
                 bindingExtension8.StringFormat = "\n{0}";
@@ -396,23 +340,16 @@ namespace Evrimex.CPDT.UICore
                 // Only the unit span gets the italic accent style. The number span inherits the
                 // label's AccentedLabel style.
                 staticResourceExtension8.Key = "AccentedItalicSpan";
-                StaticResourceExtension staticResourceExtension18 = staticResourceExtension8;
                 XamlServiceProvider xamlServiceProvider22 = new XamlServiceProvider();
-                XamlServiceProvider xamlServiceProvider23 = xamlServiceProvider22;
-                System.Type typeFromHandle15 = typeof(IProvideValueTarget);
-                int num8;
-                object[] array8 = new object[(num8 = parentValues.Length) + 4];
-                System.Array.Copy(parentValues, 0, array8, 4, num8);
+                object[] array8 = new object[parentValues.Length + 4];
+                System.Array.Copy(parentValues, 0, array8, 4, parentValues.Length);
                 array8[0] = span5;
                 array8[1] = formattedString2;
                 array8[2] = label3;
                 array8[3] = gridItem;
                 SimpleValueTargetProvider value16 = new SimpleValueTargetProvider(array8, Span.StyleProperty, value);
-                object value17 = value16;
-                xamlServiceProvider23.Add(typeFromHandle15, value16);
-                xamlServiceProvider22.Add(typeof(IReferenceProvider), value17);
-                XamlServiceProvider xamlServiceProvider24 = xamlServiceProvider22;
-                System.Type typeFromHandle16 = typeof(IXamlTypeResolver);
+                xamlServiceProvider22.Add(typeof(IProvideValueTarget), value16);
+                xamlServiceProvider22.Add(typeof(IReferenceProvider), value16);
                 XmlNamespaceResolver xmlNamespaceResolver8 = new XmlNamespaceResolver();
                 xmlNamespaceResolver8.Add("", "http://xamarin.com/schemas/2014/forms");
                 xmlNamespaceResolver8.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
@@ -421,10 +358,9 @@ namespace Evrimex.CPDT.UICore
                 xmlNamespaceResolver8.Add("anim", "clr-namespace:Evrimex.CPDT.UICore.Animations");
                 xmlNamespaceResolver8.Add("vm", "clr-namespace:Evrimex.CPDT.UICore.ViewModels");
                 xmlNamespaceResolver8.Add("local", "clr-namespace:Evrimex.CPDT.UICore");
-                xamlServiceProvider24.Add(typeFromHandle16, new XamlTypeResolver(xmlNamespaceResolver8, typeof(ResultFooterTemplate).GetTypeInfo().Assembly));
+                xamlServiceProvider22.Add(typeof(IXamlTypeResolver), new XamlTypeResolver(xmlNamespaceResolver8, typeof(ResultFooterTemplate).GetTypeInfo().Assembly));
                 xamlServiceProvider22.Add(typeof(IXmlLineInfoProvider), new XmlLineInfoProvider(new XmlLineInfo(167, 159)));
-                object style3 = ((IMarkupExtension)staticResourceExtension18).ProvideValue(xamlServiceProvider22);
-                span5.Style = (Style)style3;
+                span5.Style = (Style)staticResourceExtension8.ProvideValue(xamlServiceProvider22);
                 formattedString2.Spans.Add(span5);
                 label3.SetValue(Label.FormattedTextProperty, formattedString2);
                 on3.Platform = new List<string>(2)
@@ -460,21 +396,14 @@ namespace Evrimex.CPDT.UICore
                 BindingBase bindingBase11 = ((Xamarin.Forms.Xaml.IMarkupExtension<BindingBase>)bindingExtension11).ProvideValue(null);
                 timeSeriesGraph.SetBinding(VisualElement.IsVisibleProperty, bindingBase11);
                 staticResourceExtension9.Key = "DefaultColor";
-                StaticResourceExtension staticResourceExtension19 = staticResourceExtension9;
                 XamlServiceProvider xamlServiceProvider25 = new XamlServiceProvider();
-                XamlServiceProvider xamlServiceProvider26 = xamlServiceProvider25;
-                System.Type typeFromHandle17 = typeof(IProvideValueTarget);
-                int num9;
-                object[] array9 = new object[(num9 = parentValues.Length) + 2];
-                System.Array.Copy(parentValues, 0, array9, 2, num9);
+                object[] array9 = new object[parentValues.Length + 2];
+                System.Array.Copy(parentValues, 0, array9, 2, parentValues.Length);
                 array9[0] = timeSeriesGraph;
                 array9[1] = gridItem;
                 SimpleValueTargetProvider value18 = new SimpleValueTargetProvider(array9, typeof(Graph).GetRuntimeProperty("Color"), value);
-                object value19 = value18;
-                xamlServiceProvider26.Add(typeFromHandle17, value18);
-                xamlServiceProvider25.Add(typeof(IReferenceProvider), value19);
-                XamlServiceProvider xamlServiceProvider27 = xamlServiceProvider25;
-                System.Type typeFromHandle18 = typeof(IXamlTypeResolver);
+                xamlServiceProvider25.Add(typeof(IProvideValueTarget), value18);
+                xamlServiceProvider25.Add(typeof(IReferenceProvider), value18);
                 XmlNamespaceResolver xmlNamespaceResolver9 = new XmlNamespaceResolver();
                 xmlNamespaceResolver9.Add("", "http://xamarin.com/schemas/2014/forms");
                 xmlNamespaceResolver9.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
@@ -483,10 +412,9 @@ namespace Evrimex.CPDT.UICore
                 xmlNamespaceResolver9.Add("anim", "clr-namespace:Evrimex.CPDT.UICore.Animations");
                 xmlNamespaceResolver9.Add("vm", "clr-namespace:Evrimex.CPDT.UICore.ViewModels");
                 xmlNamespaceResolver9.Add("local", "clr-namespace:Evrimex.CPDT.UICore");
-                xamlServiceProvider27.Add(typeFromHandle18, new XamlTypeResolver(xmlNamespaceResolver9, typeof(ResultFooterTemplate).GetTypeInfo().Assembly));
+                xamlServiceProvider25.Add(typeof(IXamlTypeResolver), new XamlTypeResolver(xmlNamespaceResolver9, typeof(ResultFooterTemplate).GetTypeInfo().Assembly));
                 xamlServiceProvider25.Add(typeof(IXmlLineInfoProvider), new XmlLineInfoProvider(new XmlLineInfo(179, 181)));
-                object value20 = ((IMarkupExtension)staticResourceExtension19).ProvideValue(xamlServiceProvider25);
-                timeSeriesGraph.Color = (Xamarin.Forms.Color)value20;
+                timeSeriesGraph.Color = (Color)staticResourceExtension9.ProvideValue(xamlServiceProvider25);
                 bindingExtension12.Path = "SeqTotalBlocks";
                 BindingBase bindingBase12 = ((Xamarin.Forms.Xaml.IMarkupExtension<BindingBase>)bindingExtension12).ProvideValue(null);
                 // TotalPoints comes from SeqTotalBlocks. The x-axis is therefore sized for the
@@ -535,21 +463,14 @@ namespace Evrimex.CPDT.UICore
                 BindingBase bindingBase16 = ((Xamarin.Forms.Xaml.IMarkupExtension<BindingBase>)bindingExtension16).ProvideValue(null);
                 histogramGraph.SetBinding(VisualElement.IsVisibleProperty, bindingBase16);
                 staticResourceExtension10.Key = "DefaultColor";
-                StaticResourceExtension staticResourceExtension20 = staticResourceExtension10;
                 XamlServiceProvider xamlServiceProvider28 = new XamlServiceProvider();
-                XamlServiceProvider xamlServiceProvider29 = xamlServiceProvider28;
-                System.Type typeFromHandle19 = typeof(IProvideValueTarget);
-                int num10;
-                object[] array10 = new object[(num10 = parentValues.Length) + 2];
-                System.Array.Copy(parentValues, 0, array10, 2, num10);
+                object[] array10 = new object[parentValues.Length + 2];
+                System.Array.Copy(parentValues, 0, array10, 2, parentValues.Length);
                 array10[0] = histogramGraph;
                 array10[1] = gridItem;
                 SimpleValueTargetProvider value21 = new SimpleValueTargetProvider(array10, typeof(Graph).GetRuntimeProperty("Color"), value);
-                object value22 = value21;
-                xamlServiceProvider29.Add(typeFromHandle19, value21);
-                xamlServiceProvider28.Add(typeof(IReferenceProvider), value22);
-                XamlServiceProvider xamlServiceProvider30 = xamlServiceProvider28;
-                System.Type typeFromHandle20 = typeof(IXamlTypeResolver);
+                xamlServiceProvider28.Add(typeof(IProvideValueTarget), value21);
+                xamlServiceProvider28.Add(typeof(IReferenceProvider), value21);
                 XmlNamespaceResolver xmlNamespaceResolver10 = new XmlNamespaceResolver();
                 xmlNamespaceResolver10.Add("", "http://xamarin.com/schemas/2014/forms");
                 xmlNamespaceResolver10.Add("x", "http://schemas.microsoft.com/winfx/2009/xaml");
@@ -558,10 +479,9 @@ namespace Evrimex.CPDT.UICore
                 xmlNamespaceResolver10.Add("anim", "clr-namespace:Evrimex.CPDT.UICore.Animations");
                 xmlNamespaceResolver10.Add("vm", "clr-namespace:Evrimex.CPDT.UICore.ViewModels");
                 xmlNamespaceResolver10.Add("local", "clr-namespace:Evrimex.CPDT.UICore");
-                xamlServiceProvider30.Add(typeFromHandle20, new XamlTypeResolver(xmlNamespaceResolver10, typeof(ResultFooterTemplate).GetTypeInfo().Assembly));
+                xamlServiceProvider28.Add(typeof(IXamlTypeResolver), new XamlTypeResolver(xmlNamespaceResolver10, typeof(ResultFooterTemplate).GetTypeInfo().Assembly));
                 xamlServiceProvider28.Add(typeof(IXmlLineInfoProvider), new XmlLineInfoProvider(new XmlLineInfo(190, 38)));
-                object value23 = ((IMarkupExtension)staticResourceExtension20).ProvideValue(xamlServiceProvider28);
-                histogramGraph.Color = (Xamarin.Forms.Color)value23;
+                histogramGraph.Color = (Color)staticResourceExtension10.ProvideValue(xamlServiceProvider28);
                 histogramGraph.SetValue(Grid.ColumnProperty, 2);
                 histogramGraph.SetValue(VisualElement.HeightRequestProperty, 38.0);
                 bindingExtension17.Path = "RandTestCounterForHistogramCache";
