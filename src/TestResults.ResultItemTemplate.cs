@@ -267,7 +267,7 @@ namespace Evrimex.CPDT.UICore
                 // The implicit conversion resolves the value for the running platform. On a
                 // platform not listed here it yields the default Thickness, which is zero on every
                 // side.
-                return (Thickness)margin;
+                return margin;
             }
         }
     }
