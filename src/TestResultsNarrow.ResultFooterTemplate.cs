@@ -74,11 +74,11 @@ namespace Evrimex.CPDT.UICore
                 OnPlatform<Thickness> onPlatform4 = new OnPlatform<Thickness>();
                 HistogramGraph histogramGraph = new HistogramGraph();
                 GridItem gridItem = new GridItem();
-                NameScope value = new NameScope();
+                NameScope nameScope = new NameScope();
                 // All elements created here share this one name scope, which is passed to every
                 // value target provider, so any name lookup resolves against this row alone and
                 // not against other rows built from the same template.
-                NameScope.SetNameScope(gridItem, value);
+                NameScope.SetNameScope(gridItem, nameScope);
                 // Word wrap lets a long test name with its block size spread over several lines
                 // instead of being cut off in the narrow column.
                 label.SetValue(Label.LineBreakModeProperty, LineBreakMode.WordWrap);
@@ -96,7 +96,7 @@ namespace Evrimex.CPDT.UICore
                 array[2] = formattedString;
                 array[3] = label;
                 array[4] = gridItem;
-                SimpleValueTargetProvider value2 = new SimpleValueTargetProvider(array, typeof(BindingExtension).GetRuntimeProperty("Converter"), value);
+                SimpleValueTargetProvider value2 = new SimpleValueTargetProvider(array, typeof(BindingExtension).GetRuntimeProperty("Converter"), nameScope);
                 xamlServiceProvider.Add(typeof(IProvideValueTarget), value2);
                 xamlServiceProvider.Add(typeof(IReferenceProvider), value2);
                 XmlNamespaceResolver xmlNamespaceResolver = new XmlNamespaceResolver();
@@ -136,7 +136,7 @@ namespace Evrimex.CPDT.UICore
                 array2[2] = formattedString;
                 array2[3] = label;
                 array2[4] = gridItem;
-                SimpleValueTargetProvider value4 = new SimpleValueTargetProvider(array2, typeof(BindingExtension).GetRuntimeProperty("Converter"), value);
+                SimpleValueTargetProvider value4 = new SimpleValueTargetProvider(array2, typeof(BindingExtension).GetRuntimeProperty("Converter"), nameScope);
                 xamlServiceProvider4.Add(typeof(IProvideValueTarget), value4);
                 xamlServiceProvider4.Add(typeof(IReferenceProvider), value4);
                 XmlNamespaceResolver xmlNamespaceResolver2 = new XmlNamespaceResolver();
@@ -169,7 +169,7 @@ namespace Evrimex.CPDT.UICore
                 array3[2] = formattedString;
                 array3[3] = label;
                 array3[4] = gridItem;
-                SimpleValueTargetProvider value6 = new SimpleValueTargetProvider(array3, typeof(BindingExtension).GetRuntimeProperty("Converter"), value);
+                SimpleValueTargetProvider value6 = new SimpleValueTargetProvider(array3, typeof(BindingExtension).GetRuntimeProperty("Converter"), nameScope);
                 xamlServiceProvider7.Add(typeof(IProvideValueTarget), value6);
                 xamlServiceProvider7.Add(typeof(IReferenceProvider), value6);
                 XmlNamespaceResolver xmlNamespaceResolver3 = new XmlNamespaceResolver();
@@ -205,7 +205,7 @@ namespace Evrimex.CPDT.UICore
                 System.Array.Copy(parentValues, 0, array4, 2, parentValues.Length);
                 array4[0] = label2;
                 array4[1] = gridItem;
-                SimpleValueTargetProvider value8 = new SimpleValueTargetProvider(array4, VisualElement.StyleProperty, value);
+                SimpleValueTargetProvider value8 = new SimpleValueTargetProvider(array4, VisualElement.StyleProperty, nameScope);
                 xamlServiceProvider10.Add(typeof(IProvideValueTarget), value8);
                 xamlServiceProvider10.Add(typeof(IReferenceProvider), value8);
                 XmlNamespaceResolver xmlNamespaceResolver4 = new XmlNamespaceResolver();
@@ -259,7 +259,7 @@ namespace Evrimex.CPDT.UICore
                 System.Array.Copy(parentValues, 0, array5, 2, parentValues.Length);
                 array5[0] = label3;
                 array5[1] = gridItem;
-                SimpleValueTargetProvider value10 = new SimpleValueTargetProvider(array5, VisualElement.StyleProperty, value);
+                SimpleValueTargetProvider value10 = new SimpleValueTargetProvider(array5, VisualElement.StyleProperty, nameScope);
                 xamlServiceProvider13.Add(typeof(IProvideValueTarget), value10);
                 xamlServiceProvider13.Add(typeof(IReferenceProvider), value10);
                 XmlNamespaceResolver xmlNamespaceResolver5 = new XmlNamespaceResolver();
@@ -287,7 +287,7 @@ namespace Evrimex.CPDT.UICore
                 array6[2] = formattedString2;
                 array6[3] = label3;
                 array6[4] = gridItem;
-                SimpleValueTargetProvider value12 = new SimpleValueTargetProvider(array6, typeof(BindingExtension).GetRuntimeProperty("Converter"), value);
+                SimpleValueTargetProvider value12 = new SimpleValueTargetProvider(array6, typeof(BindingExtension).GetRuntimeProperty("Converter"), nameScope);
                 xamlServiceProvider16.Add(typeof(IProvideValueTarget), value12);
                 xamlServiceProvider16.Add(typeof(IReferenceProvider), value12);
                 XmlNamespaceResolver xmlNamespaceResolver6 = new XmlNamespaceResolver();
@@ -317,7 +317,7 @@ namespace Evrimex.CPDT.UICore
                 array7[2] = formattedString2;
                 array7[3] = label3;
                 array7[4] = gridItem;
-                SimpleValueTargetProvider value14 = new SimpleValueTargetProvider(array7, typeof(BindingExtension).GetRuntimeProperty("Converter"), value);
+                SimpleValueTargetProvider value14 = new SimpleValueTargetProvider(array7, typeof(BindingExtension).GetRuntimeProperty("Converter"), nameScope);
                 xamlServiceProvider19.Add(typeof(IProvideValueTarget), value14);
                 xamlServiceProvider19.Add(typeof(IReferenceProvider), value14);
                 XmlNamespaceResolver xmlNamespaceResolver7 = new XmlNamespaceResolver();
@@ -347,7 +347,7 @@ namespace Evrimex.CPDT.UICore
                 array8[1] = formattedString2;
                 array8[2] = label3;
                 array8[3] = gridItem;
-                SimpleValueTargetProvider value16 = new SimpleValueTargetProvider(array8, Span.StyleProperty, value);
+                SimpleValueTargetProvider value16 = new SimpleValueTargetProvider(array8, Span.StyleProperty, nameScope);
                 xamlServiceProvider22.Add(typeof(IProvideValueTarget), value16);
                 xamlServiceProvider22.Add(typeof(IReferenceProvider), value16);
                 XmlNamespaceResolver xmlNamespaceResolver8 = new XmlNamespaceResolver();
@@ -401,7 +401,7 @@ namespace Evrimex.CPDT.UICore
                 System.Array.Copy(parentValues, 0, array9, 2, parentValues.Length);
                 array9[0] = timeSeriesGraph;
                 array9[1] = gridItem;
-                SimpleValueTargetProvider value18 = new SimpleValueTargetProvider(array9, typeof(Graph).GetRuntimeProperty("Color"), value);
+                SimpleValueTargetProvider value18 = new SimpleValueTargetProvider(array9, typeof(Graph).GetRuntimeProperty("Color"), nameScope);
                 xamlServiceProvider25.Add(typeof(IProvideValueTarget), value18);
                 xamlServiceProvider25.Add(typeof(IReferenceProvider), value18);
                 XmlNamespaceResolver xmlNamespaceResolver9 = new XmlNamespaceResolver();
@@ -468,7 +468,7 @@ namespace Evrimex.CPDT.UICore
                 System.Array.Copy(parentValues, 0, array10, 2, parentValues.Length);
                 array10[0] = histogramGraph;
                 array10[1] = gridItem;
-                SimpleValueTargetProvider value21 = new SimpleValueTargetProvider(array10, typeof(Graph).GetRuntimeProperty("Color"), value);
+                SimpleValueTargetProvider value21 = new SimpleValueTargetProvider(array10, typeof(Graph).GetRuntimeProperty("Color"), nameScope);
                 xamlServiceProvider28.Add(typeof(IProvideValueTarget), value21);
                 xamlServiceProvider28.Add(typeof(IReferenceProvider), value21);
                 XmlNamespaceResolver xmlNamespaceResolver10 = new XmlNamespaceResolver();
